@@ -1,0 +1,131 @@
+using Galbetro.Components;
+using Galbetro.Components.Managers;
+using Galbetro.Components.Poly;
+using Galbetro.Helpers;
+using Galbetro.Helpers.Enums;
+using System.Collections.Generic;
+using System.Linq;
+using Galbetro.Helpers.Pools;
+using UnityEngine;
+using UnityEngine.Analytics;
+
+namespace Assets.Scripts.Galbetro.Components.Manager
+{
+	/// <summary>
+	/// Maps game events to named Unity Analytics custom events with level or score data; nothing
+	/// subscribes unless EnableAnalytics is set.
+	/// </summary>
+	public class AnalyticsManager : BaseComponent
+	{
+		public bool DebugEvents;
+		public bool EnableAnalytics;
+		
+		private static int[] EventTypes = new[] {
+			EventType.UseContinue,
+			EventType.HideXpPoints,
+			EventType.LevelUp,
+			EventType.LevelStart,
+			EventType.PlayerCollapsed,
+			EventType.OfferContinue,
+			EventType.RequestIncentivisedAd,
+			EventType.AdAvailabilityChecked,
+			EventType.OfferShare,
+			EventType.ShareImage,
+			EventType.CapturingScreenshot};
+
+		/// <summary>
+		/// One dictionary is reused for every event and cleared before each fill.
+		/// </summary>
+		protected Dictionary<string, object> Data = new Dictionary<string, object>();
+
+		public override void SubscribeEvents()
+		{
+			if (EnableAnalytics)
+			{
+				EventManager.Global.Subscribe(this, EventTypes);
+			}
+		}
+		
+		public override void OnEvent(int eventName, object data)
+		{
+			switch (eventName)
+			{
+				case EventType.UseContinue:
+					PrepareAndFireEvent("LevelContinue");
+					break;
+				case EventType.HideXpPoints:
+					if (LocalDataHelper.GameMode == GameMode.Levels)
+					{
+						PrepareAndFireEvent("LevelComplete");
+					}
+					break;
+				// In level mode a level-up is also reported as a LevelStart for the next level.
+				case EventType.LevelUp:
+					if (LocalDataHelper.GameMode == GameMode.Levels)
+					{
+						PrepareAndFireEvent("LevelStart");
+					}
+					break;
+				case EventType.LevelStart:
+					PrepareAndFireEvent(LocalDataHelper.GameMode == GameMode.Levels ? "LevelStart" : "EndlessStart");
+					break;
+				case EventType.PlayerCollapsed:
+					PrepareAndFireEvent(LocalDataHelper.GameMode == GameMode.Levels ? "LevelDefeat" : "EndlessFinish");
+					break;
+				case EventType.OfferContinue:
+					PrepareAndFireEvent("ContinueOffer");
+					break;
+				case EventType.RequestIncentivisedAd:
+					PrepareAndFireEvent("ContinueAccept");
+					break;
+				// A completed availability check is reported as the player declining the continue.
+				case EventType.AdAvailabilityChecked:
+					PrepareAndFireEvent("ContinueReject");
+					break;
+				case EventType.OfferShare:
+					PrepareAndFireEvent("ShareOffer");
+					break;
+				case EventType.ShareImage:
+					PrepareAndFireEvent("ShareAccept");
+					break;
+				// Capturing a screenshot is reported as ShareReject.
+				case EventType.CapturingScreenshot:
+					PrepareAndFireEvent("ShareReject");
+					break;
+			}
+		}
+
+		private void PrepareAndFireEvent(string eventName)
+		{
+			PrepareData();
+			FireEvent(eventName);
+		}
+
+		private void FireEvent(string eventName)
+		{
+			Analytics.CustomEvent(eventName, Data);
+			if (DebugEvents)
+			{
+				Debug.Log(eventName + System.Environment.NewLine + string.Join(System.Environment.NewLine, Data.Select(d => string.Format("{0}: {1}", d.Key, d.Value)).ToArray()));
+			}
+		}
+		
+		private void PrepareData()
+		{
+			Data.Clear();
+			// Modes other than Levels and Endless send the event with no data.
+			switch (LocalDataHelper.GameMode)
+			{
+				case GameMode.Levels:
+					Data["Level"] = Polymaster.Instance.StartLevel;
+					Data["TopLevel"] = LocalDataHelper.TopLevel;
+					Data["LosingStreak"] = LocalDataHelper.LosingStreak;
+					break;
+				case GameMode.Endless:
+					Data["Score"] = Polymaster.Instance.Score;
+					Data["TopScore"] = LocalDataHelper.TopScore;
+					break;
+			}
+		}
+	}
+}

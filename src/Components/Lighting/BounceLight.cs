@@ -1,0 +1,34 @@
+using Galbetro.Components.Managers;
+using Galbetro.Helpers.Enums;
+using Galbetro.Helpers.Pools;
+using UnityEngine;
+
+namespace Galbetro.Components.Lighting
+{
+	/// <summary>
+	/// Moves this light to a fixed local position when the player collapses or unlocks.
+	/// </summary>
+	public class BounceLight : BaseComponent
+	{
+		private static int[] EventTypes = new[] {
+			EventType.PlayerCollapsed,
+			EventType.PlayerUnlocked};
+		public override void OnEvent(int eventName, object data)
+		{
+			switch (eventName)
+			{
+				case EventType.PlayerCollapsed:
+					transform.localPosition = new Vector3(4.6f, 3.6f, -2.9f);
+					break;
+				case EventType.PlayerUnlocked:
+					transform.localPosition = new Vector3(2f, -0.2f, -6f);
+					break;
+			}
+		}
+
+		public override void SubscribeEvents()
+		{
+			EventManager.Global.Subscribe(this, EventTypes);
+		}
+	}
+}
