@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Galbetro.Components.Pooling;
 using Galbetro.Data;
 using Galbetro.Helpers;
-using Galbetro.Helpers.Enums;
+using static Galbetro.Helpers.Enums;
 using UnityEngine;
 
 namespace Galbetro.Components

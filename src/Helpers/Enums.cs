@@ -71,7 +71,9 @@ namespace Galbetro.Helpers
             Fishtail,
             Katar,
             Cactus,
-            Heart
+            Heart,
+            Trapezoid,
+            Triangle
         }
 
         /// <summary>

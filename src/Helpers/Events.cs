@@ -15,6 +15,7 @@ namespace Galbetro.Helpers
             public const int Show = 60001;
             public const int Finished = 60002;
             public const int IncentivisedFinished = 60003;
+            public const int RequestCollapsed = 60004;
         }
 
         public static class Game
@@ -39,10 +40,15 @@ namespace Galbetro.Helpers
             public const int PromptSecondChance = 10016;
             public const int LevelComplete = 10017;
             public const int IntroReset = 10018;
-            /// <summary>
-            /// Game codes run consecutively from 10001; the next free one is 10020.
-            /// </summary>
             public const int RestartReset = 10019;
+            public const int LevelStarted = 10020;
+            public const int BeforeRestart = 10021;
+            public const int ResettingBoard = 10022;
+            public const int TimeReached = 10023;
+            /// <summary>
+            /// Game codes run consecutively from 10001; the next free one is 10025.
+            /// </summary>
+            public const int HapticHeavy = 10024;
         }
 
         public static class Gestures
@@ -95,6 +101,9 @@ namespace Galbetro.Helpers
             /// </summary>
             public const int Changed = 20010;
             public const int Destroy = 20011;
+            public const int DegenerateBegin = 20012;
+            public const int CriticalHit = 20013;
+            public const int Chaos = 20014;
         }
 
         public static class Prompts
@@ -142,12 +151,14 @@ namespace Galbetro.Helpers
         {
             public const int AspectRatio = 30001;
             public const int Interact = 30002;
+            public const int MenuOpened = 30003;
         }
 
         public static class Weapon
         {
             public const int Toggle = 22001;
             public const int Changed = 22002;
+            public const int ShotSpawned = 22003;
         }
     }
 }

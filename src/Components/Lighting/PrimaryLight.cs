@@ -1,5 +1,5 @@
 using Galbetro.Components.Managers;
-using Galbetro.Helpers.Enums;
+using static Galbetro.Helpers.Enums;
 using Galbetro.Helpers.Pools;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using Galbetro.Components.Managers;
 using Galbetro.Factory;
 using Galbetro.Helpers;
-using Galbetro.Helpers.Enums;
+using static Galbetro.Helpers.Enums;
 using Galbetro.Helpers.Pools;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;

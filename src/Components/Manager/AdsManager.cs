@@ -3,7 +3,7 @@ using Galbetro.Components.Managers;
 using Galbetro.Components.Poly;
 using Galbetro.Components.UI;
 using Galbetro.Helpers;
-using Galbetro.Helpers.Enums;
+using static Galbetro.Helpers.Enums;
 using Galbetro.Helpers.Pools;
 using UnityEngine;
 
@@ -47,11 +47,11 @@ namespace Galbetro.Components.Manager
 			}
 		}
 		/// <summary>
-		/// Always false here, so CheckAd always fires AdUnavailable.
+		/// Whether the SDK has a rewarded video ready; interstitials play as rewarded video too.
 		/// </summary>
 		public bool AdAvailable {
 			get {
-				return false;
+				return IronSource.Agent.isRewardedVideoAvailable();
 			}
 		}
 		
@@ -110,6 +110,7 @@ namespace Galbetro.Components.Manager
 		{
 			IronSourceEvents.onRewardedVideoAdClosedEvent += RewardedVideoAdClosedEvent;
 			IronSourceEvents.onRewardedVideoAdShowFailedEvent += RewardedVideoAdShowFailedEvent;
+			IronSourceEvents.onRewardedVideoInitFailedEvent += RewardedVideoInitFailEvent;
 			
 			IronSource.Agent.shouldTrackNetworkState(true);		
 			IronSource.Agent.validateIntegration();
@@ -190,6 +191,14 @@ namespace Galbetro.Components.Manager
 		
 		public bool ShowIncentivisedAd()
 		{
+			// Premium players get the retry without an ad, so they are offered it either way.
+			if (AdAvailable || LocalDataHelper.Premium)
+			{
+				EventManager.Global.Fire(EventType.OfferContinue);
+				PromptOverlay.Instance.Show(LocalDataHelper.Premium ? LocalizationManager.Instance.CurrentLocalization.PremiumSecondChance : LocalizationManager.Instance.CurrentLocalization.SecondChance,
+					false, EventType.RequestIncentivisedAd, EventType.RetryReject);
+				return true;
+			}
 			return false;
 		}
 		

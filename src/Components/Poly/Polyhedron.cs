@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Galbetro.Data.Assets;
 using Galbetro.Helpers;
-using Galbetro.Helpers.Enums;
+using static Galbetro.Helpers.Enums;
 using Scripts.Galbetro.Data;
 
 namespace Galbetro.Components.Poly
@@ -170,7 +170,7 @@ namespace Galbetro.Components.Poly
         private IEnumerator DoFlip(float startRotation = 0f)
         {
             var time = 0f;
-            var startRotateY = MeshObject.transform.localRotation.y;
+            var startRotateY = MeshObject.transform.localRotation.eulerAngles.y;
 
             while (time < FlipDuration)
             {
@@ -309,8 +309,8 @@ namespace Galbetro.Components.Poly
                     // Only the first profile clears the list. The later ones append, so the three
                     // runs sit end to end in this order.
                     BuildProfile(polyType, polyType.PolyProfile, first, true);
-                    BuildProfile(polyType, polyType.PolyProfile, second, false);
-                    BuildProfile(polyType, polyType.PolyProfile, polyType.EdgeCount - first - second, false);
+                    BuildProfile(polyType, polyType.SecondPolyProfile, second, false);
+                    BuildProfile(polyType, polyType.ThirdPolyProfile, polyType.EdgeCount - first - second, false);
                     BuildSteppedPolygramPyramid(Sides, Radius, SteppedRatios, TopHeight * Radius, BottomHeight * Radius);
                     break;
                 case PolyType.StellarFan:

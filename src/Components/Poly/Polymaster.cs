@@ -6,11 +6,11 @@ using System.Text;
 using UnityEngine;
 
 using Galbetro.Helpers;
-using Galbetro.Helpers.Enums;
-using Galbetro.Helpers.Constants;
+using Galbetro.Helpers.Pools;
+using static Galbetro.Helpers.Enums;
+using static Galbetro.Helpers.Constants;
 using Galbetro.Components.Managers;
 using Galbetro.Components.Manager;
-using Galbetro.Components.Input;
 using Galbetro.Components.UI;
 using Galbetro.Data;
 using Galbetro.Data.EventData.Gesture;
@@ -269,8 +269,8 @@ namespace Galbetro.Components.Poly
 			{
 				case EventType.Restart:
 					{
-						this.RotateCoroutine = StartCoroutine(Rotate());
 						StartCoroutine(DoReset(EventType.RestartComplete));
+						this.RotateCoroutine = StartCoroutine(Rotate());
 					}
 					break;
 
@@ -1663,9 +1663,9 @@ namespace Galbetro.Components.Poly
 	            	// level progresses and never drops below MinScale.
 	            	scale = Mathf.Max(CurrentSettings.MinScale, scale - Mathf.Lerp(CurrentSettings.MaxDegenerateFactor, CurrentSettings.DegenerateFactor, (float)EdgesHit / CurrentSides));
 
-					// In Normal death mode reaching MinScale ends the run instead of animating the
+					// In Size death mode reaching MinScale ends the run instead of animating the
 					// shrink.
-					if(CurrentSettings.Deathmode == Deathmode.Normal && scale <= CurrentSettings.MinScale)
+					if(CurrentSettings.Deathmode == Deathmode.Size && scale <= CurrentSettings.MinScale)
 	            	{
 						 DefeatCoroutine = StartCoroutine(Defeat(edge));
 					}

@@ -125,7 +125,7 @@ namespace Galbetro.Components.UI
         /// <returns>Iterator result for coroutine.</returns>
         protected IEnumerator Hide()
         {
-            Overlay.CanvasGroup.blocksRaycasts = true;
+            Overlay.CanvasGroup.blocksRaycasts = false;
             yield return Overlay.Fade(1f, 0f);
         }
     }

@@ -2,7 +2,7 @@ using Galbetro.Components;
 using Galbetro.Components.Managers;
 using Galbetro.Components.Poly;
 using Galbetro.Helpers;
-using Galbetro.Helpers.Enums;
+using static Galbetro.Helpers.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using Galbetro.Helpers.Pools;
