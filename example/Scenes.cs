@@ -172,13 +172,6 @@ namespace Galbetro.Example
             bounce.transform.localPosition = new Vector3(2f, -0.2f, -6f);
             bounce.AddComponent<BounceLight>();
 
-            var managers = Root("Managers");
-            managers.AddComponent<ColorSchemeManager>();
-            managers.AddComponent<LocalizationManager>().Localizations = LoadLocalizations();
-            managers.AddComponent<SocialManager>();
-            managers.AddComponent<AdsManager>().InitRetryInterval = 5f;
-            managers.AddComponent<AchievementManager>();
-            managers.AddComponent<AnalyticsManager>().EnableAnalytics = EnableAnalytics;
             Root("Orientation").AddComponent<OrientationTracker>();
             var shooters = Root("Shooter Pivot").AddComponent<ShooterPivot>();
             shooters.SupportedShooterCount = 2;
@@ -301,6 +294,15 @@ namespace Galbetro.Example
             weapon.DuoSprite = new Sprite { name = "Duo" };
             weapon.TrioSprite = new Sprite { name = "Trio" };
             weapon.QuattroSprite = new Sprite { name = "Quattro" };
+
+            // The managers wake last, so the overlays hear an event before a manager answers it.
+            var managers = Root("Managers");
+            managers.AddComponent<ColorSchemeManager>();
+            managers.AddComponent<LocalizationManager>().Localizations = LoadLocalizations();
+            managers.AddComponent<SocialManager>();
+            managers.AddComponent<AdsManager>().InitRetryInterval = 5f;
+            managers.AddComponent<AchievementManager>();
+            managers.AddComponent<AnalyticsManager>().EnableAnalytics = EnableAnalytics;
 
             Activate();
         }
