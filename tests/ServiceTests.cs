@@ -1,0 +1,201 @@
+using System;
+using System.IO;
+using System.Linq;
+using Galbetro.Components.Managers;
+using Galbetro.Components.Poly;
+using Galbetro.Components.UI;
+using UnityEngine;
+using UnityEngine.Analytics;
+using Xunit;
+using static Galbetro.Helpers.Enums;
+
+namespace Galbetro.Tests
+{
+    public class ServiceTests
+    {
+        private static Polymaster Master => Polymaster.Instance;
+
+        private static float Alpha<T>() where T : Component => Host.FindAll<T>()[0].GetComponent<OverlayGroup>().CanvasGroup.alpha;
+
+        [Fact]
+        public void ScreenshotKeyWritesAPngOfTheScreen()
+        {
+            new Game().Ready().Run("fire CaptureScreenshot").Frames(3);
+            var file = Directory.GetFiles(Host.DataPath, "*.png").Single();
+            var png = File.ReadAllBytes(file);
+            Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
+            Assert.Equal(1080, (png[16] << 24) | (png[17] << 16) | (png[18] << 8) | png[19]);
+            Assert.Equal(1920, (png[20] << 24) | (png[21] << 16) | (png[22] << 8) | png[23]);
+        }
+
+        private static Game SharePrompt(GameMode mode = GameMode.Levels) => new Game(before: g =>
+        {
+            LocalDataHelper.TopLevel = 20;
+            LocalDataHelper.GameMode = mode;
+        }).Ready().HitAll().Frames(40);
+
+        [Fact]
+        public void AcceptedShareHandsTheCaptureAndLevelToTheShareSheet()
+        {
+            var game = SharePrompt();
+            Assert.Equal("You reached Level 20! Share it?", PromptOverlay.Instance.PromptText.text);
+            Assert.Equal("Share", PromptOverlay.Instance.AcceptText.text);
+            Assert.Equal(20, LocalDataHelper.LastLevelShared);
+            game.Run("click PromptOverlay OnAccept").Frames(40);
+            var (path, text) = Sharing.ShareSheet.Shared.Single();
+            Assert.Equal(Path.Combine(Host.DataPath, "share.png"), path.Replace("/", Path.DirectorySeparatorChar.ToString()));
+            Assert.StartsWith("I got to Level 21 in #Galbetro!", text);
+            Assert.Equal(0f, Alpha<PromptOverlay>());
+        }
+
+        [Fact]
+        public void RejectedShareOnlyHidesThePrompt()
+        {
+            SharePrompt().Run("click PromptOverlay OnReject").Frames(40);
+            Assert.Empty(Sharing.ShareSheet.Shared);
+            Assert.False(File.Exists(Path.Combine(Host.DataPath, "share.png")));
+            Assert.Equal(0f, Alpha<PromptOverlay>());
+        }
+
+        [Fact]
+        public void EndlessShareTellsThePoints()
+        {
+            var game = new Game(before: g => LocalDataHelper.GameMode = GameMode.Endless).Ready().Run("hit 0", "hit 1");
+            Host.FindAll<Galbetro.Components.Cameras.CaptureCamera>()[0].ShareScreenshot();
+            game.Frames(2);
+            Assert.StartsWith("I got 2 points in #Galbetro!", Sharing.ShareSheet.Shared.Single().text);
+        }
+
+        /// <summary>Plays on for the given seconds, in long frames.</summary>
+        private static void Wait(Game game, float seconds)
+        {
+            Host.FrameDelta = 1f;
+            try { game.Frames((int)seconds); }
+            finally { Host.FrameDelta = 1f / 60f; }
+        }
+
+        private static Game DefeatAfter(float seconds)
+        {
+            var game = new Game().Ready();
+            Wait(game, seconds);
+            return game.Ready().Run("hit 0", "hit 0").Frames(60);
+        }
+
+        [Fact]
+        public void EarlyDefeatRestartsWithoutAnAd()
+        {
+            DefeatAfter(10).Ready();
+            Assert.False(Game.Printed("ads: rewarded video shown"));
+            Assert.False(PromptOverlay.Instance.IsShowing);
+        }
+
+        [Fact]
+        public void FirstAdOffersPremiumThenPlaysTheAdAndRestarts()
+        {
+            var game = DefeatAfter(301);
+            Assert.True(PromptOverlay.Instance.IsShowing);
+            Assert.Equal("Remove ads for $1.99?", PromptOverlay.Instance.PromptText.text);
+            Assert.True(LocalDataHelper.PremiumPrompted);
+            game.Run("click PromptOverlay OnReject").Ready();
+            Assert.True(Game.Printed("ads: rewarded video shown"));
+
+            // Within 300 s of that ad the next defeat restarts at once; later it plays the interstitial.
+            game.Run("hit 0", "hit 0").Frames(60).Ready();
+            Assert.Equal(1, IronSource.Agent.AdsShown);
+            Wait(game, 301);
+            game.Ready().Run("hit 0", "hit 0").Frames(60).Ready();
+            Assert.Equal(2, IronSource.Agent.AdsShown);
+            Assert.False(PromptOverlay.Instance.IsShowing);
+        }
+
+        [Fact]
+        public void PremiumPlayersSkipAdsAndGetTheRetryWithoutOne()
+        {
+            var game = new Game(before: g =>
+            {
+                Billing.Store.MarkOwned("premium");
+            }).Ready().Run("click OptionsOverlay RestorePurchases");
+            Assert.True(LocalDataHelper.Premium);
+            Wait(game, 301);
+            game.Ready().Run("hit 0", "hit 0").Frames(60).Ready();
+            Assert.Equal(0, IronSource.Agent.AdsShown);
+        }
+
+        [Fact]
+        public void FailedAdInitIsRetried()
+        {
+            var game = new Game(before: g => IronSource.InitFailures = 1).Until(() => Game.Printed("ads: init failed"));
+            Assert.False(IronSource.Agent.isRewardedVideoAvailable());
+            game.Frames(5 * 60 + 10);
+            Assert.True(IronSource.Agent.isRewardedVideoAvailable());
+        }
+
+        [Fact]
+        public void UnpaidPurchaseShowsPendingThenADismissableFailure()
+        {
+            var game = new Game().Ready().Run("click SummaryOverlay OnBuyPremium");
+            var message = PurchaseOverlay.Instance.Message;
+            Assert.Equal("Purchasing...", message.text);
+            game.Frames(40);
+            Assert.Equal("Purchase failed", message.text);
+            Assert.False(LocalDataHelper.Premium);
+            game.Run("click PurchaseOverlay Dismiss").Frames(20);
+            Assert.Equal(0f, Alpha<PurchaseOverlay>());
+
+            game.Run("click OptionsOverlay RestorePurchases").Frames(40);
+            Assert.Equal("Nothing to restore", message.text);
+        }
+
+        [Fact]
+        public void OwnedPurchaseSavesPremiumAndHidesTheNoAdsButton()
+        {
+            var game = new Game().Ready();
+            Billing.Store.MarkOwned("premium");
+            game.Run("click SummaryOverlay OnBuyPremium").Frames(20);
+            Assert.True(LocalDataHelper.Premium);
+            Assert.Equal(1, PlayerPrefs.GetInt("Premium"));
+            Assert.False(Host.FindAll<SummaryOverlay>()[0].NoAdsObject.activeSelf);
+            Assert.Equal(0f, Alpha<PurchaseOverlay>());
+        }
+
+        [Fact]
+        public void AchievementsReportLevelProgressOnAndroidOnly()
+        {
+            var game = new Game(before: g => LocalDataHelper.TopLevel = 11).Ready();
+            Assert.Equal(50, Social.Progress["ACHIEVEMENT_ID_LEVEL_20"]);
+            LocalDataHelper.TopLevel = 21;
+            game.Run("fire LevelUp");
+            Assert.Equal(100, Social.Progress["ACHIEVEMENT_ID_LEVEL_20"]);
+            Assert.Equal(50, Social.Progress["ACHIEVEMENT_ID_LEVEL_40"]);
+
+            new Game(RuntimePlatform.IPhonePlayer).Ready().Run("fire LevelUp");
+            Assert.Empty(Social.Progress);
+        }
+
+        [Fact]
+        public void AnalyticsSendsNamedEventsWithLevelOrScoreData()
+        {
+            new Game().Ready().Run("hit 0", "hit 0");
+            var (name, data) = Analytics.Sent.First();
+            Assert.Equal("LevelStart", name);
+            Assert.Equal(1, data["Level"]);
+            Assert.Equal(1, data["TopLevel"]);
+
+            new Game(before: g => LocalDataHelper.GameMode = GameMode.Endless).Ready().Run("hit 0", "click Polymaster Home").Frames(60);
+            Assert.Equal("EndlessStart", Analytics.Sent[0].name);
+            Assert.Equal(0, Analytics.Sent[0].data["Score"]);
+
+            new Game(before: g => g.Player.Scenes.EnableAnalytics = false).Ready().HitAll();
+            Assert.Empty(Analytics.Sent);
+        }
+
+        [Fact]
+        public void EndlessTopScoreIsReportedToTheLeaderboard()
+        {
+            new Game(before: g => LocalDataHelper.GameMode = GameMode.Endless).Ready().Run("hit 0", "hit 1", "click Polymaster Home").Frames(120);
+            Assert.Equal(2, LocalDataHelper.TopScore);
+            Assert.Equal(2, Social.Scores["LEADERBOARD_ID_ENDLESS"]);
+            Assert.Contains(Host.FindAll<SummaryOverlay>()[0].TopScoreText.GetComponent<RectTransform>().anchorMin.x, new[] { 0f });
+        }
+    }
+}
