@@ -348,7 +348,7 @@ namespace Galbetro.Example
         /// <summary>A custom poly as shipped: the asset's fields and the outline file it imports.</summary>
         private class CustomPolyData : CustomPoly
         {
-            public string ImportFile;
+            public string ImportFile = "";
 
             public CustomPoly Import()
             {
