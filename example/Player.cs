@@ -75,9 +75,13 @@ namespace Galbetro.Example
                         break;
                 }
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is OverflowException)
             {
                 Host.Print("cannot read: " + line);
+            }
+            catch (TargetInvocationException e)
+            {
+                Host.Print("exception: " + e.InnerException);
             }
         }
 
@@ -183,6 +187,8 @@ namespace Galbetro.Example
                 if (!g.activeSelf || (g.transform is RectTransform rect && rect.anchorMin.x < 0)) return;
                 var t = g.GetComponent<Text>();
                 if (t != null && !string.IsNullOrEmpty(t.text) && t.color.a > 0) texts.Add("\"" + t.text + "\"");
+                var image = g.GetComponent<Image>();
+                if (image != null && image.sprite != null) texts.Add("[" + image.sprite.name + "]");
                 foreach (Transform child in g.transform) Walk(child.gameObject);
             }
             Walk(go);

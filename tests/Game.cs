@@ -70,6 +70,8 @@ namespace Galbetro.Tests
             return this;
         }
 
+        public static CanvasGroup Group<T>() where T : Component => Host.FindAll<T>()[0].GetComponent<Galbetro.Components.UI.OverlayGroup>().CanvasGroup;
+
         public static bool Printed(string text) => Host.Output.Any(l => l.Contains(text));
     }
 }

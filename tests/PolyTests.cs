@@ -19,8 +19,6 @@ namespace Galbetro.Tests
     {
         private static Polymaster Master => Polymaster.Instance;
 
-        private static float Alpha<T>() where T : Component => Host.FindAll<T>()[0].GetComponent<OverlayGroup>().CanvasGroup.alpha;
-
         private static Game AtLevel(int level, Action<Game> more = null) => new Game(before: g =>
         {
             LocalDataHelper.TopLevel = level;
@@ -34,7 +32,7 @@ namespace Galbetro.Tests
             Assert.Equal(PolyType.Polygon, Master.CurrentPolyType.PolyType);
             Assert.Equal(3, Game.Edges.Count);
             game.Frames(40);
-            Assert.Equal(1f, Alpha<MenuOverlay>());
+            Assert.Equal(1f, Game.Group<MenuOverlay>().alpha);
         }
 
         [Fact]
@@ -193,7 +191,7 @@ namespace Galbetro.Tests
             Assert.InRange(Master.transform.localScale.x, 0.7f, 0.8f);
             for (var i = 0; i < 3 && Master.GameState == GameState.Started; i++) game.Run("hit 0", "hit 0").Frames(20);
             game.Until(() => Master.GameState == GameState.Defeated).Frames(70);
-            Assert.Equal(1f, Alpha<SummaryOverlay>());
+            Assert.Equal(1f, Game.Group<SummaryOverlay>().alpha);
         }
 
         [Fact]
@@ -234,7 +232,7 @@ namespace Galbetro.Tests
             Assert.Equal(new Vector3(0.57f, -0.47f, -2.74f), light.localPosition);
             game.Ready();
             Assert.Equal(new Vector3(0f, 2f, -2f), light.localPosition);
-            Assert.Equal(0f, Alpha<SummaryOverlay>());
+            Assert.Equal(0f, Game.Group<SummaryOverlay>().alpha);
         }
 
         [Fact]

@@ -15,8 +15,6 @@ namespace Galbetro.Tests
     {
         private static Polymaster Master => Polymaster.Instance;
 
-        private static float Alpha<T>() where T : Component => Host.FindAll<T>()[0].GetComponent<OverlayGroup>().CanvasGroup.alpha;
-
         [Fact]
         public void ScreenshotKeyWritesAPngOfTheScreen()
         {
@@ -45,7 +43,7 @@ namespace Galbetro.Tests
             var (path, text) = Sharing.ShareSheet.Shared.Single();
             Assert.Equal(Path.Combine(Host.DataPath, "share.png"), path.Replace("/", Path.DirectorySeparatorChar.ToString()));
             Assert.StartsWith("I got to Level 21 in #Galbetro!", text);
-            Assert.Equal(0f, Alpha<PromptOverlay>());
+            Assert.Equal(0f, Game.Group<PromptOverlay>().alpha);
         }
 
         [Fact]
@@ -54,7 +52,7 @@ namespace Galbetro.Tests
             SharePrompt().Run("click PromptOverlay OnReject").Frames(40);
             Assert.Empty(Sharing.ShareSheet.Shared);
             Assert.False(File.Exists(Path.Combine(Host.DataPath, "share.png")));
-            Assert.Equal(0f, Alpha<PromptOverlay>());
+            Assert.Equal(0f, Game.Group<PromptOverlay>().alpha);
         }
 
         [Fact]
@@ -140,7 +138,7 @@ namespace Galbetro.Tests
             Assert.Equal("Purchase failed", message.text);
             Assert.False(LocalDataHelper.Premium);
             game.Run("click PurchaseOverlay Dismiss").Frames(20);
-            Assert.Equal(0f, Alpha<PurchaseOverlay>());
+            Assert.Equal(0f, Game.Group<PurchaseOverlay>().alpha);
 
             game.Run("click OptionsOverlay RestorePurchases").Frames(40);
             Assert.Equal("Nothing to restore", message.text);
@@ -155,7 +153,7 @@ namespace Galbetro.Tests
             Assert.True(LocalDataHelper.Premium);
             Assert.Equal(1, PlayerPrefs.GetInt("Premium"));
             Assert.False(Host.FindAll<SummaryOverlay>()[0].NoAdsObject.activeSelf);
-            Assert.Equal(0f, Alpha<PurchaseOverlay>());
+            Assert.Equal(0f, Game.Group<PurchaseOverlay>().alpha);
         }
 
         [Fact]

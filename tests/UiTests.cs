@@ -19,8 +19,6 @@ namespace Galbetro.Tests
     {
         private static Polymaster Master => Polymaster.Instance;
 
-        private static CanvasGroup Group<T>() where T : Component => Host.FindAll<T>()[0].GetComponent<OverlayGroup>().CanvasGroup;
-
         /// <summary>Hears the given codes on the global event manager.</summary>
         private class Listener : IEventSubscriber
         {
@@ -68,7 +66,7 @@ namespace Galbetro.Tests
             Assert.InRange(first, 1f, 89f);
             Assert.Null(Master.CurrentPolyType);
             game.Ready().Frames(70);
-            Assert.Equal(0f, Group<TitleOverlay>().alpha);
+            Assert.Equal(0f, Game.Group<TitleOverlay>().alpha);
             Assert.Equal(1f, Host.FindAll<ScoreOverlay>()[0].ScoreText.color.a, 2);
         }
 
@@ -76,7 +74,7 @@ namespace Galbetro.Tests
         public void MenuFadesInOnChaosAndOutWithoutTakingTouches()
         {
             var game = new Game().Ready().Frames(40);
-            var menu = Group<MenuOverlay>();
+            var menu = Game.Group<MenuOverlay>();
             game.Run("fire MenuOpened false").Frames(40);
             Assert.Equal(0f, menu.alpha);
             Assert.False(menu.blocksRaycasts);
@@ -90,7 +88,7 @@ namespace Galbetro.Tests
         {
             var game = new Game().Ready().Run("click OptionsOverlay Show").Frames(40);
             var options = Host.FindAll<OptionsOverlay>()[0];
-            Assert.Equal(1f, Group<OptionsOverlay>().alpha);
+            Assert.Equal(1f, Game.Group<OptionsOverlay>().alpha);
             Assert.Equal("Options", options.OptionsLabel.text);
             Assert.Equal("Privacy policy", options.PrivacyText.text);
             game.Run("click OptionsOverlay ToggleSound", "click OptionsOverlay ToggleMusic", "click OptionsOverlay ToggleMusic");
@@ -102,7 +100,7 @@ namespace Galbetro.Tests
             Assert.False(PlayerPrefs.HasKey("Sound"));
             game.Run("click OptionsOverlay Close").Frames(40);
             Assert.Equal(0, PlayerPrefs.GetInt("Sound", 1));
-            Assert.Equal(0f, Group<OptionsOverlay>().alpha);
+            Assert.Equal(0f, Game.Group<OptionsOverlay>().alpha);
 
             game.Run("click OptionsOverlay ShowPrivacy");
             Assert.Contains("http://www.gamestudio.example/privacy", Application.OpenedUrls);
@@ -141,11 +139,11 @@ namespace Galbetro.Tests
             PromptOverlay.Instance.Show("Question", true, Events.Prompts.RateAccept, Events.Prompts.RateReject);
             game.Frames(40);
             Assert.Equal(("Sure", "No thanks"), (PromptOverlay.Instance.AcceptText.text, PromptOverlay.Instance.RejectText.text));
-            Assert.True(Group<PromptOverlay>().blocksRaycasts);
+            Assert.True(Game.Group<PromptOverlay>().blocksRaycasts);
             game.Run("click PromptOverlay OnReject", "click PromptOverlay OnAccept").Frames(40);
             EventManager.Global.Unsubscribe(listener);
             Assert.Equal(new[] { Events.Prompts.RateReject, Events.Prompts.RateAccept }, listener.Heard.Select(h => h.code));
-            Assert.Equal(0f, Group<PromptOverlay>().alpha);
+            Assert.Equal(0f, Game.Group<PromptOverlay>().alpha);
             Assert.Contains("market://details?id=YOUR_ANDROID_PACKAGE_ID", Application.OpenedUrls);
         }
 
@@ -159,7 +157,7 @@ namespace Galbetro.Tests
             Assert.Equal(score.LevelsScoreResultSize, score.ScoreText.fontSize);
             game.Until(() => Master.GameState == GameState.Defeated).Frames(30).Run("tap").Ready().Frames(80);
             Assert.Equal(score.DefaultPosition, rect.anchoredPosition.y);
-            Assert.Equal(1f, Group<ScoreOverlay>().alpha);
+            Assert.Equal(1f, Game.Group<ScoreOverlay>().alpha);
         }
 
         [Fact]
@@ -197,13 +195,13 @@ namespace Galbetro.Tests
             var game = new Game().Ready().Run("fire PickupHit").Frames(40);
             var weapon = Host.FindAll<WeaponOverlay>()[0];
             Assert.Equal("Duo", weapon.WeaponImage.sprite.name);
-            Assert.Equal(1f, Group<WeaponOverlay>().alpha);
+            Assert.Equal(1f, Game.Group<WeaponOverlay>().alpha);
             game.Run("click Polymaster Home").Frames(60);
-            Assert.Equal(0f, Group<WeaponOverlay>().alpha);
+            Assert.Equal(0f, Game.Group<WeaponOverlay>().alpha);
 
             ShooterPivot.Instance.SupportedShooterCount = 1;
             game.Run("fire PickupHit").Frames(40);
-            Assert.Equal(0f, Group<WeaponOverlay>().alpha);
+            Assert.Equal(0f, Game.Group<WeaponOverlay>().alpha);
         }
 
         [Fact]
