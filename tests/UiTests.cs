@@ -251,7 +251,8 @@ namespace Galbetro.Tests
             var pack = ScriptableObject.CreateInstance<LocalizationPack>();
             pack.Localizations = Galbetro.Example.Scenes.Load<List<Localization>>("Localizations.json");
             Assert.Equal("Level {0}", pack.GetByLocalizationId(Languages.English).Level);
-            Assert.Null(pack.GetByLocalizationId(Languages.German));
+            Assert.Equal("Deutsch", pack.GetByLocalizationId(Languages.German).LocalizationName);
+            Assert.Null(pack.GetByLocalizationId((Languages)6));
         }
 
         [Fact]
