@@ -31,7 +31,9 @@ namespace Galbetro.Tests
             var game = new Game().Ready();
             Assert.Equal(PolyType.Polygon, Master.CurrentPolyType.PolyType);
             Assert.Equal(3, Game.Edges.Count);
+            var yaw = Master.transform.localRotation.eulerAngles.y;
             game.Frames(40);
+            Assert.NotEqual(yaw, Master.transform.localRotation.eulerAngles.y);
             Assert.Equal(1f, Game.Group<MenuOverlay>().alpha);
         }
 
@@ -135,20 +137,21 @@ namespace Galbetro.Tests
             Assert.All(Game.Edges, e => Assert.False(e.Lit));
         }
 
-        private static Game DefeatUntilRetryOffered()
+        internal static Game DefeatUntilRetryOffered(Game game = null)
         {
-            var game = new Game().Ready();
+            game = (game ?? new Game()).Ready();
             for (var i = 0; i < 4 && !PromptOverlay.Instance.IsShowing; i++)
                 game.Ready().Run("hit 0", "hit 1", "hit 0").Frames(60);
             Assert.True(PromptOverlay.Instance.IsShowing);
-            Assert.Equal("Watch an ad for a second chance?", PromptOverlay.Instance.PromptText.text);
             return game;
         }
 
         [Fact]
         public void AcceptedRetryPlaysTheAdAndTheLevelGoesOn()
         {
-            var game = DefeatUntilRetryOffered().Run("click PromptOverlay OnAccept").Frames(60);
+            var game = DefeatUntilRetryOffered();
+            Assert.Equal("Watch an ad for a second chance?", PromptOverlay.Instance.PromptText.text);
+            game.Run("click PromptOverlay OnAccept").Frames(60);
             Assert.True(Game.Printed("ads: rewarded video shown"));
             Assert.Equal(GameState.Started, Master.GameState);
             Assert.Equal(2, Game.Edges.Count(e => e.Lit));

@@ -117,6 +117,12 @@ namespace Galbetro.Tests
             Wait(game, 301);
             game.Ready().Run("hit 0", "hit 0").Frames(60).Ready();
             Assert.Equal(0, IronSource.Agent.AdsShown);
+
+            PolyTests.DefeatUntilRetryOffered(game);
+            Assert.Equal("Take a second chance?", PromptOverlay.Instance.PromptText.text);
+            game.Run("click PromptOverlay OnAccept").Frames(60);
+            Assert.Equal(GameState.Started, Master.GameState);
+            Assert.Equal(0, IronSource.Agent.AdsShown);
         }
 
         [Fact]
