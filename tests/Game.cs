@@ -63,6 +63,8 @@ namespace Galbetro.Tests
 
         public static List<Edge> Edges => Player.Edges();
 
+        public static Polymaster Master => Polymaster.Instance;
+
         public Game HitAll()
         {
             var count = Edges.Count;

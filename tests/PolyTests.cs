@@ -11,14 +11,13 @@ using Galbetro.Example;
 using Scripts.Galbetro.Data;
 using UnityEngine;
 using Xunit;
+using static Galbetro.Tests.Game;
 using static Galbetro.Helpers.Enums;
 
 namespace Galbetro.Tests
 {
     public class PolyTests
     {
-        private static Polymaster Master => Polymaster.Instance;
-
         private static Game AtLevel(int level, Action<Game> more = null) => new Game(before: g =>
         {
             LocalDataHelper.TopLevel = level;

@@ -7,14 +7,13 @@ using Galbetro.Components.UI;
 using UnityEngine;
 using UnityEngine.Analytics;
 using Xunit;
+using static Galbetro.Tests.Game;
 using static Galbetro.Helpers.Enums;
 
 namespace Galbetro.Tests
 {
     public class ServiceTests
     {
-        private static Polymaster Master => Polymaster.Instance;
-
         [Fact]
         public void ScreenshotKeyWritesAPngOfTheScreen()
         {

@@ -11,14 +11,13 @@ using Scripts.Galbetro.Components.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Galbetro.Tests.Game;
 using static Galbetro.Helpers.Enums;
 
 namespace Galbetro.Tests
 {
     public class UiTests
     {
-        private static Polymaster Master => Polymaster.Instance;
-
         /// <summary>Hears the given codes on the global event manager.</summary>
         private class Listener : IEventSubscriber
         {

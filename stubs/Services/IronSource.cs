@@ -11,17 +11,14 @@ public static class IronSourceAdUnits
 
 public class IronSourceError
 {
-    private readonly int code;
-    private readonly string description;
+    public readonly int Code;
+    public readonly string Description;
 
     public IronSourceError(int code, string description)
     {
-        this.code = code;
-        this.description = description;
+        Code = code;
+        Description = description;
     }
-
-    public int getCode() => code;
-    public string getDescription() => description;
 }
 
 public static class IronSourceEvents

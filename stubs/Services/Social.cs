@@ -10,7 +10,6 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         bool authenticated { get; }
-        string userName { get; }
         void Authenticate(Action<bool> callback);
     }
 
@@ -80,7 +79,6 @@ namespace UnityEngine
         private class LocalUser : ILocalUser
         {
             public bool authenticated { get; private set; }
-            public string userName => authenticated ? "Player" : "";
 
             public void Authenticate(Action<bool> callback)
             {

@@ -32,17 +32,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Host.QueueDestroy(obj);
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            foreach (var go in Host.Objects)
-            {
-                if (go == null) continue;
-                var c = go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return null;
-        }
-
         public override string ToString() => name;
     }
 
@@ -97,18 +86,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            var c = GetComponent<T>();
-            if (c != null) return c;
-            foreach (var child in transform.children)
-            {
-                c = child.gameObject.GetComponentInChildren<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
-
         public void SetActive(bool value)
         {
             if (active == value) return;
@@ -129,7 +106,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
     }
 
     public class Transform : Component, IEnumerable
@@ -147,9 +123,6 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-
         /// <summary>
         /// Local values are kept as they are; the game sets them after every reparent.
         /// </summary>
@@ -163,17 +136,6 @@ namespace UnityEngine
             if (wasActive && !gameObject.activeInHierarchy) Host.StopHierarchyCoroutines(gameObject);
         }
 
-        public Vector3 position
-        {
-            get
-            {
-                var p = localPosition;
-                for (var t = _parent; t != null; t = t._parent)
-                    p = t.localPosition + t.localRotation * Vector3.Scale(t.localScale, p);
-                return p;
-            }
-        }
-
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
 
@@ -182,7 +144,6 @@ namespace UnityEngine
         public Vector2 anchorMin;
         public Vector2 anchorMax = Vector2.one;
         public Vector2 anchoredPosition;
-        public Vector2 sizeDelta;
     }
 
     public class Behaviour : Component
@@ -364,7 +325,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
@@ -423,7 +383,6 @@ namespace UnityEngine
                 dst.anchorMin = src.anchorMin;
                 dst.anchorMax = src.anchorMax;
                 dst.anchoredPosition = src.anchoredPosition;
-                dst.sizeDelta = src.sizeDelta;
             }
             if (parent != null) t.SetParent(parent);
             foreach (var c in original.components)

@@ -61,7 +61,6 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> list) => vertices = list.ToArray();
         public void SetTriangles(List<int> list, int submesh) => triangles = list.ToArray();
         public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
     }
 
     public class MeshFilter : Component
@@ -69,7 +68,6 @@ namespace UnityEngine
         [SerializeField] private Mesh _mesh;
 
         public Mesh mesh { get => _mesh; set => _mesh = value; }
-        public Mesh sharedMesh { get => _mesh; set => _mesh = value; }
     }
 
     public class Renderer : Component
@@ -134,8 +132,6 @@ namespace UnityEngine
             this.height = height;
             pixels = new Color[width * height];
         }
-
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
 
         /// <summary>Copies a rect of the active render texture to destX, destY.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -224,7 +220,7 @@ namespace UnityEngine
         [SerializeField] private float _fieldOfView = 60f;
         public float fieldOfView { get => _fieldOfView; set => _fieldOfView = value; }
         public int cullingMask = -1;
-        public Color backgroundColor = Color.black;
+        public Color backgroundColor = new Color(0, 0, 0, 1);
         public RenderTexture targetTexture;
 
         /// <summary>The first living camera tagged MainCamera.</summary>
@@ -308,19 +304,14 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) => values.ContainsKey(key);
-        public static void DeleteKey(string key) => values.Remove(key);
 
         public static int GetInt(string key, int defaultValue = 0) =>
             values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : defaultValue;
-
-        public static float GetFloat(string key, float defaultValue = 0f) =>
-            values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
 
         public static string GetString(string key, string defaultValue = "") =>
             values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
 
         public static void SetInt(string key, int value) => values[key] = JsonSerializer.SerializeToElement(value);
-        public static void SetFloat(string key, float value) => values[key] = JsonSerializer.SerializeToElement(value);
         public static void SetString(string key, string value) => values[key] = JsonSerializer.SerializeToElement(value);
 
         public static void Save()
