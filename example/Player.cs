@@ -64,6 +64,15 @@ namespace Galbetro.Example
                     case "fire":
                         Fire(words[1], words.Length > 2 ? string.Join(" ", words.Skip(2)) : null);
                         break;
+                    case "pickup":
+                        if (ShooterPivot.Instance == null)
+                        {
+                            Host.Print("no shooters: the game scene is not loaded");
+                            break;
+                        }
+                        ShooterPivot.Instance.ShooterCount = int.Parse(words[1]);
+                        EventManager.Global.Fire(EventTypeId.PickupHit);
+                        break;
                     case "screen":
                         Screen.Resize(int.Parse(words[1]), int.Parse(words[2]));
                         break;
@@ -82,6 +91,11 @@ namespace Galbetro.Example
             catch (TargetInvocationException e)
             {
                 Host.Print("exception: " + e.InnerException);
+            }
+            catch (Exception e)
+            {
+                // As Unity, log what a handler threw and run on.
+                Debug.LogException(e);
             }
         }
 

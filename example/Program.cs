@@ -13,38 +13,57 @@ namespace Galbetro.Example
         {
             var width = Screen.DefaultWidth;
             var height = Screen.DefaultHeight;
+            var adInitFailures = 0;
+            var signInFails = false;
             var player = new Player();
-            for (var i = 0; i + 1 < args.Length; i += 2)
+            try
             {
-                switch (args[i])
+                for (var i = 0; i < args.Length; i++)
                 {
-                    case "--platform":
-                        Host.Platform = Enum.Parse<RuntimePlatform>(args[i + 1], true);
-                        break;
-                    case "--data":
-                        Host.DataPath = args[i + 1];
-                        break;
-                    case "--seed":
-                        UnityEngine.Random.InitState(int.Parse(args[i + 1]));
-                        break;
-                    case "--width":
-                        width = int.Parse(args[i + 1]);
-                        break;
-                    case "--height":
-                        height = int.Parse(args[i + 1]);
-                        break;
-                    case "--language":
-                        Host.Language = Enum.Parse<SystemLanguage>(args[i + 1], true);
-                        break;
-                    default:
-                        Console.Error.WriteLine("unknown argument " + args[i]);
-                        return 2;
+                    string Value() => i + 1 < args.Length ? args[++i] : throw new ArgumentException(args[i] + " needs a value");
+                    switch (args[i])
+                    {
+                        case "--platform":
+                            Host.Platform = Enum.Parse<RuntimePlatform>(Value(), true);
+                            break;
+                        case "--data":
+                            Host.DataPath = Value();
+                            break;
+                        case "--seed":
+                            UnityEngine.Random.InitState(int.Parse(Value()));
+                            break;
+                        case "--width":
+                            width = int.Parse(Value());
+                            break;
+                        case "--height":
+                            height = int.Parse(Value());
+                            break;
+                        case "--language":
+                            Host.Language = Enum.Parse<SystemLanguage>(Value(), true);
+                            break;
+                        case "--ad-init-failures":
+                            adInitFailures = int.Parse(Value());
+                            break;
+                        case "--sign-in-fails":
+                            signInFails = true;
+                            break;
+                        default:
+                            Console.Error.WriteLine("unknown argument " + args[i]);
+                            return 2;
+                    }
                 }
+            }
+            catch (Exception e) when (e is ArgumentException || e is FormatException || e is OverflowException)
+            {
+                Console.Error.WriteLine(e.Message);
+                return 2;
             }
             Screen.DefaultWidth = width;
             Screen.DefaultHeight = height;
             Host.Reset();
             Defaults();
+            IronSource.InitFailures = adInitFailures;
+            Social.SignInSucceeds = !signInFails;
             player.Start();
 
             string line;

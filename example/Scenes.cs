@@ -158,7 +158,10 @@ namespace Galbetro.Example
             // Cameras, lights and managers.
             var cameraObject = Root("Main Camera");
             cameraObject.tag = "MainCamera";
-            cameraObject.AddComponent<Camera>().fieldOfView = 60f;
+            var mainCamera = cameraObject.AddComponent<Camera>();
+            mainCamera.fieldOfView = 60f;
+            // Every layer but UI (5): CaptureCamera adds it for a share only.
+            mainCamera.cullingMask = ~(1 << 5);
             cameraObject.AddComponent<MainCamera>().Resolutions = new List<Vector2>
             {
                 new Vector2(1280, 720), new Vector2(1920, 1080), new Vector2(1080, 1920)

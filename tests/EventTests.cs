@@ -30,35 +30,19 @@ namespace Galbetro.Tests
             Assert.NotEqual(EventType.LevelStarted, EventType.BeforeRestart);
         }
 
-        private class Recorder : IEventSubscriber
-        {
-            public readonly List<string> Log;
-            public readonly string Name;
-            public Action<int> Then;
-            public IList<int> SubscribedEvents { get; } = new List<int>();
-            public IList<int> GlobalSubscribedEvents { get; } = new List<int>();
-
-            public Recorder(string name, List<string> log) { Name = name; Log = log; }
-
-            public void OnEvent(int eventName, object data)
-            {
-                Log.Add(Name + eventName);
-                Then?.Invoke(eventName);
-            }
-        }
-
         [Fact]
         public void DeliveryKeepsOrderWhileHandlersSubscribeUnsubscribeAndFire()
         {
             var events = new EventManager();
             var log = new List<string>();
-            var a = new Recorder("a", log);
-            var b = new Recorder("b", log);
-            var c = new Recorder("c", log);
+            var a = new Listener();
+            var b = new Listener { Then = code => log.Add("b" + code) };
+            var c = new Listener { Then = code => log.Add("c" + code) };
             events.Subscribe(a, new[] { 1, 2 });
             events.Subscribe(b, new[] { 1 });
             a.Then = code =>
             {
+                log.Add("a" + code);
                 if (code != 1) return;
                 events.Unsubscribe(b);
                 events.Subscribe(c, new[] { 1 });
@@ -68,9 +52,8 @@ namespace Galbetro.Tests
             Assert.Equal(new[] { "a1", "a2" }, log);
             Assert.Empty(b.SubscribedEvents);
             log.Clear();
-            a.Then = null;
             events.Fire(1);
-            Assert.Equal(new[] { "a1", "c1" }, log);
+            Assert.Equal(new[] { "a1", "a2", "c1" }, log);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Galbetro.Components;
 using Galbetro.Components.Managers;
 using Galbetro.Components.Poly;
 using Galbetro.Example;
@@ -75,5 +76,22 @@ namespace Galbetro.Tests
         public static CanvasGroup Group<T>() where T : Component => Host.FindAll<T>()[0].GetComponent<Galbetro.Components.UI.OverlayGroup>().CanvasGroup;
 
         public static bool Printed(string text) => Host.Output.Any(l => l.Contains(text));
+    }
+
+    /// <summary>Hears the given codes on the global event manager; Then runs after each.</summary>
+    public class Listener : IEventSubscriber
+    {
+        public readonly List<(int code, object data)> Heard = new List<(int, object)>();
+        public Action<int> Then;
+        public IList<int> SubscribedEvents { get; } = new List<int>();
+        public IList<int> GlobalSubscribedEvents { get; } = new List<int>();
+
+        public Listener(params int[] codes) => EventManager.Global.Subscribe(this, codes);
+
+        public void OnEvent(int eventName, object data)
+        {
+            Heard.Add((eventName, data));
+            Then?.Invoke(eventName);
+        }
     }
 }

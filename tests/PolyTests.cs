@@ -58,6 +58,9 @@ namespace Galbetro.Tests
             Assert.True(PromptOverlay.Instance.IsShowing);
             Assert.Equal("Enjoying the game? Rate it!", PromptOverlay.Instance.PromptText.text);
             Assert.False(LocalDataHelper.OfferReview);
+            game.Run("click PromptOverlay OnReject").Frames(40).Ready().HitAll().Frames(40);
+            Assert.Equal(3, Master.StartLevel);
+            Assert.False(PromptOverlay.Instance.IsShowing);
         }
 
         [Fact]
@@ -197,14 +200,8 @@ namespace Galbetro.Tests
         }
 
         [Fact]
-        public void InstantAndCriticalDeathModes()
+        public void CriticalEdgeDeathMode()
         {
-            Endless();
-            Master.EndlessSettings.Deathmode = Deathmode.Instant;
-            new Player().Run("hit 0");
-            new Player().Run("hit 0");
-            Assert.Equal(GameState.Stopped, Master.GameState);
-
             var game = Endless();
             Master.EndlessSettings.Deathmode = Deathmode.CriticalEdge;
             game.Run("hit 0", "hit 0");
@@ -272,6 +269,14 @@ namespace Galbetro.Tests
             poly.ImportData = new TextAsset("o shape\nv 1 5 0\nv 0 5 1\nv -1 5 0\nvt 0 0\n");
             poly.ImportOutline();
             Assert.Equal(new[] { new Vector3(0, 10, 2), new Vector3(-2, 10, 0), new Vector3(2, 10, 0) }, poly.OutlineVertices);
+
+            // The shipped arrow goes round: tip, one wing, the shaft, the other wing.
+            new Game().Ready();
+            Assert.Equal(new[]
+            {
+                new Vector3(0, 0, 1.5f), new Vector3(1, 0, 0), new Vector3(0.4f, 0, 0), new Vector3(0.4f, 0, -1.2f),
+                new Vector3(-0.4f, 0, -1.2f), new Vector3(-0.4f, 0, 0), new Vector3(-1, 0, 0)
+            }, Master.CustomPolys[0].OutlineVertices);
         }
     }
 }

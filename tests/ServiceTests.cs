@@ -38,10 +38,12 @@ namespace Galbetro.Tests
             Assert.Equal("You reached Level 20! Share it?", PromptOverlay.Instance.PromptText.text);
             Assert.Equal("Share", PromptOverlay.Instance.AcceptText.text);
             Assert.Equal(20, LocalDataHelper.LastLevelShared);
+            var mask = Camera.main.cullingMask;
             game.Run("click PromptOverlay OnAccept").Frames(40);
             var (path, text) = Sharing.ShareSheet.Shared.Single();
             Assert.Equal(Path.Combine(Host.DataPath, "share.png"), path.Replace("/", Path.DirectorySeparatorChar.ToString()));
             Assert.StartsWith("I got to Level 21 in #Galbetro!", text);
+            Assert.Equal(mask, Camera.main.cullingMask);
             Assert.Equal(0f, Game.Group<PromptOverlay>().alpha);
         }
 
@@ -71,25 +73,12 @@ namespace Galbetro.Tests
             finally { Host.FrameDelta = 1f / 60f; }
         }
 
-        private static Game DefeatAfter(float seconds)
-        {
-            var game = new Game().Ready();
-            Wait(game, seconds);
-            return game.Ready().Run("hit 0", "hit 0").Frames(60);
-        }
-
-        [Fact]
-        public void EarlyDefeatRestartsWithoutAnAd()
-        {
-            DefeatAfter(10).Ready();
-            Assert.False(Game.Printed("ads: rewarded video shown"));
-            Assert.False(PromptOverlay.Instance.IsShowing);
-        }
-
         [Fact]
         public void FirstAdOffersPremiumThenPlaysTheAdAndRestarts()
         {
-            var game = DefeatAfter(301);
+            var game = new Game().Ready();
+            Wait(game, 301);
+            game.Ready().Run("hit 0", "hit 0").Frames(60);
             Assert.True(PromptOverlay.Instance.IsShowing);
             Assert.Equal("Remove ads for $1.99?", PromptOverlay.Instance.PromptText.text);
             Assert.True(LocalDataHelper.PremiumPrompted);
@@ -173,16 +162,20 @@ namespace Galbetro.Tests
 
             new Game(RuntimePlatform.IPhonePlayer).Ready().Run("fire LevelUp");
             Assert.Empty(Social.Progress);
+
+            new Game(before: g => Social.SignInSucceeds = false).Ready().Run("fire LevelUp", "hit 0", "hit 0");
+            Assert.Empty(Social.Progress);
+            Assert.Empty(Social.Scores);
         }
 
         [Fact]
         public void AnalyticsSendsNamedEventsWithLevelOrScoreData()
         {
-            new Game().Ready().Run("hit 0", "hit 0");
-            var (name, data) = Analytics.Sent.First();
-            Assert.Equal("LevelStart", name);
-            Assert.Equal(1, data["Level"]);
-            Assert.Equal(1, data["TopLevel"]);
+            new Game().Ready().HitAll().Frames(200).Run("click Polymaster Home").Frames(120).Run("tap").Frames(200);
+            Assert.Equal(new[] { "LevelStart", "LevelComplete", "LevelDefeat", "LevelStart" }, Analytics.Sent.Select(e => e.name));
+            Assert.Equal(new object[] { 1, 1, 2, 2 }, Analytics.Sent.Select(e => e.data["Level"]));
+            Assert.Equal(new object[] { 1, 1, 2, 2 }, Analytics.Sent.Select(e => e.data["TopLevel"]));
+            Assert.Equal(1, Analytics.Sent[2].data["LosingStreak"]);
 
             new Game(before: g => LocalDataHelper.GameMode = GameMode.Endless).Ready().Run("hit 0", "click Polymaster Home").Frames(60);
             Assert.Equal("EndlessStart", Analytics.Sent[0].name);

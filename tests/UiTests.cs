@@ -18,17 +18,6 @@ namespace Galbetro.Tests
 {
     public class UiTests
     {
-        /// <summary>Hears the given codes on the global event manager.</summary>
-        private class Listener : IEventSubscriber
-        {
-            public readonly List<(int code, object data)> Heard = new List<(int, object)>();
-            public IList<int> SubscribedEvents { get; } = new List<int>();
-            public IList<int> GlobalSubscribedEvents { get; } = new List<int>();
-            public void OnEvent(int eventName, object data) => Heard.Add((eventName, data));
-
-            public Listener(params int[] codes) => EventManager.Global.Subscribe(this, codes);
-        }
-
         [Fact]
         public void CameraFitsTheAspectAndCyclesResolutionsOnWindows()
         {
@@ -191,10 +180,12 @@ namespace Galbetro.Tests
         [Fact]
         public void WeaponOverlayShowsTheShooterSpriteAndHidesOnDefeat()
         {
-            var game = new Game().Ready().Run("fire PickupHit").Frames(40);
+            var game = new Game().Ready().Run("pickup 2").Frames(40);
             var weapon = Host.FindAll<WeaponOverlay>()[0];
-            Assert.Equal("Duo", weapon.WeaponImage.sprite.name);
+            Assert.Equal("Mono", weapon.WeaponImage.sprite.name);
             Assert.Equal(1f, Game.Group<WeaponOverlay>().alpha);
+            game.Run("pickup 1");
+            Assert.Equal("Duo", weapon.WeaponImage.sprite.name);
             game.Run("click Polymaster Home").Frames(60);
             Assert.Equal(0f, Game.Group<WeaponOverlay>().alpha);
 

@@ -11,14 +11,7 @@ public static class IronSourceAdUnits
 
 public class IronSourceError
 {
-    public readonly int Code;
-    public readonly string Description;
-
-    public IronSourceError(int code, string description)
-    {
-        Code = code;
-        Description = description;
-    }
+    public IronSourceError(int code, string description) { }
 }
 
 public static class IronSourceEvents

@@ -41,6 +41,7 @@ namespace UnityEngine
         public static void Reset()
         {
             localUser = new LocalUser();
+            SignInSucceeds = true;
             Scores.Clear();
             Progress.Clear();
         }

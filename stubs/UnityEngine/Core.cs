@@ -26,8 +26,6 @@ namespace UnityEngine
 
         public static implicit operator bool(Object o) => !(o == null);
 
-        public static Object Instantiate(Object original) => Cloner.Clone(original);
-
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original);
 
         public static void Destroy(Object obj) => Host.QueueDestroy(obj);
@@ -42,8 +40,6 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public string tag = "Untagged";
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] types)
         {
@@ -102,10 +98,8 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
     }
 
     public class Transform : Component, IEnumerable
@@ -117,11 +111,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
+        public Transform parent => _parent;
 
         /// <summary>
         /// Local values are kept as they are; the game sets them after every reparent.
@@ -190,7 +180,6 @@ namespace UnityEngine
 
     public class TextAsset : Object
     {
-        public TextAsset() { }
         public TextAsset(string text) { this.text = text; }
         public string text { get; private set; }
     }

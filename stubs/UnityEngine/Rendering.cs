@@ -44,7 +44,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out var v) ? v : 0f;
     }
 
     public class Mesh : Object

@@ -101,7 +101,5 @@ namespace UnityEngine.SceneManagement
     {
         /// <summary>Loads over frames up to 0.9, then activates once allowSceneActivation is set.</summary>
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => Host.LoadSceneAsync(sceneBuildIndex);
-
-        public static void LoadScene(int sceneBuildIndex) => Host.LoadScene(sceneBuildIndex);
     }
 }

@@ -57,8 +57,9 @@ namespace Galbetro.Components.Poly
             var edgesHit = Polymaster.Instance.EdgesHit;
             EventManager.Global.Fire(EventType.EdgeDegenerate, this);
 
-            // Only a miss Polymaster took back darkens the edge; a miss that ended the run or was
-            // absorbed by an ultra shot leaves it lit.
+            // Only a miss Polymaster took back darkens the edge, the one that shrinks the poly to
+            // its death in Size mode too; an instant or critical-edge death, or a miss an ultra
+            // shot absorbed, leaves it lit.
             if (Polymaster.Instance.EdgesHit < edgesHit)
             {
                 Lit = false;

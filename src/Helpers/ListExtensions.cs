@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 namespace Galbetro.Helpers
 {
@@ -90,71 +89,6 @@ namespace Galbetro.Helpers
         public static T Random<T>(this IList<T> list)
         {
             return list[UnityEngine.Random.Range(0, list.Count)];
-        }
-    }
-
-    public static class VectorExtensions
-    {
-        public static Vector3 X(this Vector3 vector, float x)
-        {
-            return new Vector3(x, vector.y, vector.z);
-        }
-    }
-
-    public static class ColorExtensions
-    {
-        public static Color A(this Color color, float a)
-        {
-            return new Color(color.r, color.g, color.b, a);
-        }
-    }
-
-    /// <summary>
-    /// Eased interpolation from a to b; t is clamped to 0..1 as in Mathf.Lerp.
-    /// </summary>
-    public static class MathfExtensions
-    {
-        /// <summary>
-        /// Starts slowly and speeds up: t is raised to power.
-        /// </summary>
-        public static float EaseIn(float a, float b, float t, float power)
-        {
-            return Mathf.Lerp(a, b, Mathf.Pow(Mathf.Clamp01(t), power));
-        }
-
-        /// <summary>
-        /// Starts fast and slows down: the mirror of EaseIn.
-        /// </summary>
-        public static float EaseOut(float a, float b, float t, float power)
-        {
-            return Mathf.Lerp(a, b, 1 - Mathf.Pow(1 - Mathf.Clamp01(t), power));
-        }
-
-        /// <summary>
-        /// Eases out from a to the halfway value until t reaches mid, then eases in from there to
-        /// b.
-        /// </summary>
-        public static float EaseOutIn(float a, float b, float t, float mid, float outPower, float inPower)
-        {
-            var half = (a + b) / 2;
-            return t < mid
-                ? EaseOut(a, half, t / mid, outPower)
-                : EaseIn(half, b, (t - mid) / (1 - mid), inPower);
-        }
-    }
-
-    public static class UIHelper
-    {
-        public static void Anchor(GameObject gameObject, Vector2 anchorMin, Vector2 anchorMax)
-        {
-            var rect = (RectTransform)gameObject.transform;
-            rect.anchorMin = anchorMin;
-            rect.anchorMax = anchorMax;
-        }
-
-        public static void Position(GameObject gameObject, float x, float y)
-        {
-            ((RectTransform)gameObject.transform).anchoredPosition = new Vector2(x, y);
         }
     }
 }
