@@ -88,14 +88,10 @@ namespace Galbetro.Example
             {
                 Host.Print("cannot read: " + line);
             }
-            catch (TargetInvocationException e)
-            {
-                Host.Print("exception: " + e.InnerException);
-            }
             catch (Exception e)
             {
-                // As Unity, log what a handler threw and run on.
-                Debug.LogException(e);
+                // As Unity, log what a handler or a clicked method threw and run on.
+                Debug.LogException(e is TargetInvocationException call ? call.InnerException : e);
             }
         }
 
