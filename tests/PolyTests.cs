@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Galbetro.Components;
@@ -34,6 +35,17 @@ namespace Galbetro.Tests
             game.Frames(40);
             Assert.NotEqual(yaw, Master.transform.localRotation.eulerAngles.y);
             Assert.Equal(1f, Game.Group<MenuOverlay>().alpha);
+
+            // A second Restart keeps one spin going, not two.
+            float Spin()
+            {
+                var from = Master.transform.localRotation.eulerAngles.y;
+                game.Frames(1);
+                return (Master.transform.localRotation.eulerAngles.y - from + 540) % 360 - 180;
+            }
+            var spin = Spin();
+            game.Run("fire Restart").Frames(60);
+            Assert.InRange(Math.Abs(Spin()), 0.5f * Math.Abs(spin), 1.5f * Math.Abs(spin));
         }
 
         [Fact]
@@ -98,6 +110,11 @@ namespace Galbetro.Tests
             }
             Assert.Contains(seen, s => s.StartsWith("TrioFan"));
             Assert.Contains(seen, s => s.StartsWith("Cog"));
+
+            // A custom outline without its own mesh gets the top and the bottom apex heights.
+            poly.BottomHeight = 0.2f;
+            poly.BuildPoly(new PolyTypeConfig { PolyType = PolyType.CustomPoly }, 7, 1f, Master.CustomPolys[0]);
+            Assert.Equal(-0.2f, poly.Mesh.vertices.Last().y);
         }
 
         [Fact]
@@ -269,6 +286,17 @@ namespace Galbetro.Tests
             poly.ImportData = new TextAsset("o shape\nv 1 5 0\nv 0 5 1\nv -1 5 0\nvt 0 0\n");
             poly.ImportOutline();
             Assert.Equal(new[] { new Vector3(0, 10, 2), new Vector3(-2, 10, 0), new Vector3(2, 10, 0) }, poly.OutlineVertices);
+
+            // Lines may end in a lone CR, and decimals are read with a dot whatever the culture.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                poly.ImportData = new TextAsset("v 1.5 0 0\rv 0 0 0.25\r");
+                poly.ImportOutline();
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal(new[] { new Vector3(0, 0, 0.5f), new Vector3(-3, 0, 0) }, poly.OutlineVertices);
 
             // The shipped arrow goes round: tip, one wing, the shaft, the other wing.
             new Game().Ready();

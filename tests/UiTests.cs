@@ -133,6 +133,12 @@ namespace Galbetro.Tests
             Assert.Equal(new[] { Events.Prompts.RateReject, Events.Prompts.RateAccept }, listener.Heard.Select(h => h.code));
             Assert.Equal(0f, Game.Group<PromptOverlay>().alpha);
             Assert.Contains("market://details?id=YOUR_ANDROID_PACKAGE_ID", Application.OpenedUrls);
+
+            // Rejected while it still fades in, the hidden prompt takes no touches.
+            PromptOverlay.Instance.Show("Question", true, Events.Prompts.RateAccept, Events.Prompts.RateReject);
+            game.Frames(10).Run("click PromptOverlay OnReject").Frames(60);
+            Assert.Equal(0f, Game.Group<PromptOverlay>().alpha);
+            Assert.False(Game.Group<PromptOverlay>().blocksRaycasts);
         }
 
         [Fact]

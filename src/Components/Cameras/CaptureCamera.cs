@@ -114,6 +114,8 @@ namespace Galbetro.Components.Cameras
 			// Each capture gets a new file named by tick count, so earlier screenshots are never
 			// overwritten.
 			File.WriteAllBytes(Application.persistentDataPath + "/" + System.DateTime.Now.Ticks + ".png", bytes);
+			Destroy(renderTexture);
+			Destroy(texture);
 		}
 		
 		protected IEnumerator CaptureShareScreenshot()

@@ -280,7 +280,7 @@ namespace Galbetro.Components.Poly
                     if (customPoly.CustomMesh != null)
                         MeshFilter.mesh = customPoly.CustomMesh;
                     else
-                        BuildPyramidFromBase(TopHeight, TopHeight);
+                        BuildPyramidFromBase(TopHeight, BottomHeight);
                     break;
                 case PolyType.Polygon:
                     BuildPolygonPyramid(Sides, Radius, TopHeight * Radius, BottomHeight * Radius);

@@ -270,6 +270,7 @@ namespace Galbetro.Components.Poly
 				case EventType.Restart:
 					{
 						StartCoroutine(DoReset(EventType.RestartComplete));
+						StopRotate();
 						this.RotateCoroutine = StartCoroutine(Rotate());
 					}
 					break;

@@ -169,8 +169,8 @@ namespace Galbetro.Components.UI
             RejectText.text = rejectText ?? LocalizationManager.Instance.CurrentLocalization.NoThanks;
             yield return Overlay.Fade(0, 1);
             // Raycasts are enabled only once the prompt is fully visible, which stops early taps
-            // on the buttons.
-            Overlay.CanvasGroup.blocksRaycasts = true;
+            // on the buttons, and stay off when the prompt was hidden during the fade.
+            Overlay.CanvasGroup.blocksRaycasts = IsShowing;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Galbetro.Data.Assets
 {
@@ -22,7 +23,7 @@ namespace Galbetro.Data.Assets
 
         public List<Vector3> OutlineVertices;
 
-        private static string[] LineSplit = { System.Environment.NewLine };
+        private static string[] LineSplit = { "\r\n", "\n", "\r" };
         private static char[] SpaceSplit = { ' ' };
 
         private static string VerticesHeader = "v";
@@ -31,8 +32,7 @@ namespace Galbetro.Data.Assets
         {
             OutlineVertices.Clear();
 
-            // Lines are split on the running platform's newline, so a file with other line endings
-            // may not split into lines.
+            // Lines are split on any of the usual line endings, whatever the running platform.
             string[] lines = ImportData.text.Split(LineSplit, System.StringSplitOptions.RemoveEmptyEntries);
 
             for(int i = 0; i < lines.Length; i++)
@@ -40,7 +40,7 @@ namespace Galbetro.Data.Assets
                 string[] tokens = lines[i].Split(SpaceSplit);
 
                 if(tokens.Length == 4 && tokens[0] == VerticesHeader)
-                    OutlineVertices.Add(new Vector3(-float.Parse(tokens[1]), ForceFlat ? 0f : float.Parse(tokens[2]), float.Parse(tokens[3])) * Scale);
+                    OutlineVertices.Add(new Vector3(-float.Parse(tokens[1], CultureInfo.InvariantCulture), ForceFlat ? 0f : float.Parse(tokens[2], CultureInfo.InvariantCulture), float.Parse(tokens[3], CultureInfo.InvariantCulture)) * Scale);
             }
 
             // Needs at least two vertices, otherwise indexing throws; the first two are swapped
