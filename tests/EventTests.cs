@@ -25,8 +25,8 @@ namespace Galbetro.Tests
             var values = registry.Select(c => c.value).ToHashSet();
             foreach (var name in new[] { typeof(EventType), typeof(EventTypeId), typeof(Constants.EventTypes) }.SelectMany(Codes))
                 Assert.True(values.Contains(name.value), name.name + " has no code in Events");
-            Assert.Equal(EventTypeId.LevelComplete, EventType.LevelStarted);
-            Assert.Equal(EventTypeId.ReturnPressed, EventType.BeforeRestart);
+            Assert.Equal(EventTypeId.LevelStarted, EventType.LevelStarted);
+            Assert.Equal(EventTypeId.BeforeRestart, EventType.BeforeRestart);
             Assert.NotEqual(EventType.LevelStarted, EventType.BeforeRestart);
         }
 

@@ -6,21 +6,21 @@ using UnityEngine;
 namespace Galbetro.Components.Lighting
 {
 	/// <summary>
-	/// Moves this light to a fixed local position when the player collapses or unlocks.
+	/// Moves this light to a fixed local position when the poly collapses or the retry is unlocked.
 	/// </summary>
 	public class BounceLight : BaseComponent
 	{
 		private static int[] EventTypes = new[] {
-			EventType.PlayerCollapsed,
-			EventType.PlayerUnlocked};
+			EventType.PolyCollapse,
+			EventType.UnlockedRetry};
 		public override void OnEvent(int eventName, object data)
 		{
 			switch (eventName)
 			{
-				case EventType.PlayerCollapsed:
+				case EventType.PolyCollapse:
 					transform.localPosition = new Vector3(4.6f, 3.6f, -2.9f);
 					break;
-				case EventType.PlayerUnlocked:
+				case EventType.UnlockedRetry:
 					transform.localPosition = new Vector3(2f, -0.2f, -6f);
 					break;
 			}

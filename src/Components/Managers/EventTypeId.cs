@@ -8,17 +8,17 @@ namespace Galbetro.Components.Managers
     /// </summary>
     public static class EventTypeId
     {
-        public const int TriggerDown = Events.Polyhedron.UpdateScore;
+        public const int ScoreChange = Events.Polyhedron.UpdateScore;
         public const int PolyDestroyed = Events.Polyhedron.Destroy;
         public const int AnimationStart = Events.Game.IntroStart;
         public const int MenuShow = Events.Game.Restart;
-        public const int HittableHit = Events.Game.Perfect;
+        public const int PerfectStreak = Events.Game.Perfect;
         public const int LocalizationChanged = Events.Game.Localize;
-        public const int ShareYes = Events.Game.PromptShare;
-        public const int LevelComplete = Events.Game.LevelStarted;
-        public const int ReturnPressed = Events.Game.BeforeRestart;
+        public const int OfferShare = Events.Game.PromptShare;
+        public const int LevelStarted = Events.Game.LevelStarted;
+        public const int BeforeRestart = Events.Game.BeforeRestart;
         public const int TimeReached = Events.Game.TimeReached;
-        public const int RestartPressed = Events.Ads.Show;
+        public const int RequestRestart = Events.Ads.Show;
         public const int RateYes = Events.Prompts.RateAccept;
         public const int RateNo = Events.Prompts.RateReject;
         public const int ShareYesConfirm = Events.Prompts.ShareAccept;

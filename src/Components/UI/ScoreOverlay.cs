@@ -59,17 +59,17 @@ namespace Galbetro.Components.UI
         /// delivered here.
         /// </summary>
         private static int[] EventTypes = {
-            EventTypeId.TriggerDown,
-            EventTypeId.ReturnPressed,
+            EventTypeId.ScoreChange,
+            EventTypeId.BeforeRestart,
             EventTypeId.LocalizationChanged,
             EventTypeId.PolyDestroyed,
-            EventTypeId.RestartPressed,
+            EventTypeId.RequestRestart,
             EventTypeId.MenuShow,
-            EventTypeId.LevelComplete,
-            EventTypeId.HittableHit,
+            EventTypeId.LevelStarted,
+            EventTypeId.PerfectStreak,
             EventTypeId.ShooterShotSpawned,
             EventTypeId.TimeReached,
-            EventTypeId.ShareYes,
+            EventTypeId.OfferShare,
             EventTypeId.ShareYesConfirm,
             EventTypeId.ShareNoConfirm
         };
@@ -119,9 +119,9 @@ namespace Galbetro.Components.UI
         {
             switch(eventName)
             {
-                case EventTypeId.TriggerDown:
+                case EventTypeId.ScoreChange:
                     // Endless mode shows the running score; levels mode keeps the level label
-                    // until LevelComplete.
+                    // until LevelStarted.
                     if(LocalDataHelper.GameMode == Enums.GameMode.Endless)
                     {
                         ScoreText.text = System.Convert.ToString(Polymaster.Instance.Score);
@@ -129,11 +129,11 @@ namespace Galbetro.Components.UI
                     }
 
                     break;
-                case EventTypeId.RestartPressed:
+                case EventTypeId.RequestRestart:
                     StartCoroutine(Overlay.Fade(1f, 0f, 0.5f));
 
                     break;
-                case EventTypeId.ReturnPressed:
+                case EventTypeId.BeforeRestart:
                     // A fully visible overlay is left as it is; only a faded-out overlay is
                     // brought back through DoReset.
                     if(Overlay.CanvasGroup.alpha != 1f)
@@ -152,7 +152,7 @@ namespace Galbetro.Components.UI
                         StartCoroutine(OnDefeat());
 
                     break;
-                case EventTypeId.LevelComplete:
+                case EventTypeId.LevelStarted:
                     if(LocalDataHelper.GameMode == Enums.GameMode.Levels)
                     {
                         SetLevelText(Polymaster.Instance.StartLevelText);
@@ -161,7 +161,7 @@ namespace Galbetro.Components.UI
                     }
 
                     break;
-                case EventTypeId.HittableHit:
+                case EventTypeId.PerfectStreak:
                     // Stopping the previous popup first keeps two ShowPerfect coroutines from
                     // fighting over the same text.
                     StopPerfect();
@@ -205,7 +205,7 @@ namespace Galbetro.Components.UI
                         SetLevelText(CurrentLevel);
 
                     break;
-                case EventTypeId.ShareYes:
+                case EventTypeId.OfferShare:
                     // Ignores the request while another prompt is on screen, so one prompt is
                     // never replaced by another.
                     if(PromptOverlay.Instance.IsShowing)

@@ -30,7 +30,7 @@ namespace Galbetro.Components.UI
         private static int[] EventTypes = {
             EventTypeId.LocalizationChanged,
             EventTypeId.PolyDestroyed,
-            EventTypeId.RestartPressed,
+            EventTypeId.RequestRestart,
             EventTypeId.PurchaseComplete,
             EventTypeId.RestoreComplete,
             EventTypeId.RateYes,
@@ -51,7 +51,7 @@ namespace Galbetro.Components.UI
                     StartCoroutine(OnDefeat((bool) data));
 
                     break;
-                case EventTypeId.RestartPressed:
+                case EventTypeId.RequestRestart:
                     StartCoroutine(OnRestart());
 
                     break;

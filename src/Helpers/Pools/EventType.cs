@@ -16,12 +16,10 @@ namespace Galbetro.Helpers.Pools
         public const int EdgeHitStreak = Events.Polyhedron.StreakHit;
         public const int EdgeShotOut = Events.Polyhedron.CompleteHit;
         public const int PolyCollapse = Events.Polyhedron.Collapse;
-        public const int PlayerCollapsed = Events.Polyhedron.Collapse;
         public const int LevelTransition = Events.Polyhedron.Changed;
         public const int BeforeDestroy = Events.Polyhedron.Destroy;
 
         public const int ResetComplete = Events.Game.Reset;
-        public const int LevelStart = Events.Game.Reset;
         public const int LevelUp = Events.Game.LevelUp;
         public const int LevelFailed = Events.Game.Defeat;
         public const int Restart = Events.Game.Restart;
@@ -34,7 +32,6 @@ namespace Galbetro.Helpers.Pools
         public const int OfferShare = Events.Game.PromptShare;
         public const int OfferContinue = Events.Game.PromptSecondChance;
         public const int LevelCompleted = Events.Game.LevelComplete;
-        public const int HideXpPoints = Events.Game.LevelComplete;
         public const int RestartComplete = Events.Game.IntroReset;
         public const int PromptRestartComplete = Events.Game.RestartReset;
         public const int LevelStarted = Events.Game.LevelStarted;
@@ -46,7 +43,6 @@ namespace Galbetro.Helpers.Pools
         public const int AdRequested = Events.Ads.Show;
         public const int AdUnavailable = Events.Ads.Finished;
         public const int UnlockedRetry = Events.Ads.Finished;
-        public const int PlayerUnlocked = Events.Ads.Finished;
         public const int AdCompleted = Events.Ads.IncentivisedFinished;
         public const int RetryAccept = Events.Ads.IncentivisedFinished;
         public const int RequestCollapsedAd = Events.Ads.RequestCollapsed;
@@ -55,13 +51,10 @@ namespace Galbetro.Helpers.Pools
         public const int OfferInterstitial = Events.Prompts.PremiumReject;
         public const int RequestIncentivisedAd = Events.Prompts.ContinueAccept;
         public const int RetryReject = Events.Prompts.ContinueReject;
-        public const int AdAvailabilityChecked = Events.Prompts.ContinueReject;
         public const int ReviewAccepted = Events.Prompts.RateAccept;
         public const int ReviewDeclined = Events.Prompts.RateReject;
         public const int EndlessAccepted = Events.Prompts.EndlessAccept;
         public const int EndlessDeclined = Events.Prompts.EndlessReject;
-        public const int ShareImage = Events.Prompts.ShareAccept;
-        public const int CapturingScreenshot = Events.Prompts.ShareReject;
 
         public const int LocalDataLoaded = Events.Social.Authenticated;
         public const int ZoomCamera = Events.UI.AspectRatio;

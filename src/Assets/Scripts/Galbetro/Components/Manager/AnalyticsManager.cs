@@ -22,16 +22,16 @@ namespace Assets.Scripts.Galbetro.Components.Manager
 		
 		private static int[] EventTypes = new[] {
 			EventType.UseContinue,
-			EventType.HideXpPoints,
+			EventType.LevelCompleted,
 			EventType.LevelUp,
-			EventType.LevelStart,
-			EventType.PlayerCollapsed,
+			EventType.ResetComplete,
+			EventType.PolyCollapse,
 			EventType.OfferContinue,
 			EventType.RequestIncentivisedAd,
-			EventType.AdAvailabilityChecked,
+			EventType.RetryReject,
 			EventType.OfferShare,
-			EventType.ShareImage,
-			EventType.CapturingScreenshot};
+			EventTypeId.ShareYesConfirm,
+			EventTypeId.ShareNoConfirm};
 
 		/// <summary>
 		/// One dictionary is reused for every event and cleared before each fill.
@@ -53,7 +53,7 @@ namespace Assets.Scripts.Galbetro.Components.Manager
 				case EventType.UseContinue:
 					PrepareAndFireEvent("LevelContinue");
 					break;
-				case EventType.HideXpPoints:
+				case EventType.LevelCompleted:
 					if (LocalDataHelper.GameMode == GameMode.Levels)
 					{
 						PrepareAndFireEvent("LevelComplete");
@@ -66,10 +66,10 @@ namespace Assets.Scripts.Galbetro.Components.Manager
 						PrepareAndFireEvent("LevelStart");
 					}
 					break;
-				case EventType.LevelStart:
+				case EventType.ResetComplete:
 					PrepareAndFireEvent(LocalDataHelper.GameMode == GameMode.Levels ? "LevelStart" : "EndlessStart");
 					break;
-				case EventType.PlayerCollapsed:
+				case EventType.PolyCollapse:
 					PrepareAndFireEvent(LocalDataHelper.GameMode == GameMode.Levels ? "LevelDefeat" : "EndlessFinish");
 					break;
 				case EventType.OfferContinue:
@@ -78,18 +78,16 @@ namespace Assets.Scripts.Galbetro.Components.Manager
 				case EventType.RequestIncentivisedAd:
 					PrepareAndFireEvent("ContinueAccept");
 					break;
-				// A completed availability check is reported as the player declining the continue.
-				case EventType.AdAvailabilityChecked:
+				case EventType.RetryReject:
 					PrepareAndFireEvent("ContinueReject");
 					break;
 				case EventType.OfferShare:
 					PrepareAndFireEvent("ShareOffer");
 					break;
-				case EventType.ShareImage:
+				case EventTypeId.ShareYesConfirm:
 					PrepareAndFireEvent("ShareAccept");
 					break;
-				// Capturing a screenshot is reported as ShareReject.
-				case EventType.CapturingScreenshot:
+				case EventTypeId.ShareNoConfirm:
 					PrepareAndFireEvent("ShareReject");
 					break;
 			}
