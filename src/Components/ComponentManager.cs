@@ -84,7 +84,7 @@ namespace Galbetro.Components
 				PoolableTypeMapping mapping = GetPoolableMapping(poolableType);
 				if (mapping != null)
 				{
-					GameObject instance = Instantiate(mapping.Prototype) as GameObject;
+					GameObject instance = Instantiate(mapping.Prototype);
 					// A prototype without a T component yields null and ends in the exception
 					// below.
 					pooled = instance.GetComponent<T>();

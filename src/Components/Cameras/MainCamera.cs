@@ -28,7 +28,7 @@ namespace Galbetro.Components.Cameras
 		{
 			get 
 			{
-				float aspect = (float)Screen.width / (float)Screen.height;
+				float aspect = (float)Screen.width / Screen.height;
 				if (aspect < 1f)
 				{
 					aspect = 1f / aspect;

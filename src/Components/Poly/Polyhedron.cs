@@ -582,7 +582,6 @@ namespace Galbetro.Components.Poly
             if (clear) SteppedRatios.Clear();
 
             var oddPointTotal = Mathf.RoundToInt(points * 0.5f);
-            var evenPointTotal = points - oddPointTotal;
             var halfPointTotal = oddPointTotal / 2;
 
             for (var i = 0; i < halfPointTotal; i++)
@@ -767,7 +766,6 @@ namespace Galbetro.Components.Poly
 
         private IEnumerator DoScaleEdge(float target, bool shouldRotate, float duration, bool spin)
         {
-            var targetScale = target * Vector3.one;
             var start = EdgeContainer.transform.localScale.x;
             // The end scale is capped at 3 in absolute terms: start 1 with target 4 gives 3. Once
             // the loop ends the scale snaps back to one rather than staying at end.

@@ -105,7 +105,7 @@ namespace Galbetro.Components.Poly
 					return
 						Mathf.Max(
 							CurrentSettings.RotationSpeedMaxCap,
-							Mathf.Lerp(CurrentSettings.RotationSpeedMin, CurrentSettings.RotationSpeedMax,(float)CurrentSides / CurrentSettings.PolygramRotationCurve) + SpeedBoostHits * CurrentSettings.SpeedBoostPerHit)
+							Mathf.Lerp(CurrentSettings.RotationSpeedMin, CurrentSettings.RotationSpeedMax,CurrentSides / CurrentSettings.PolygramRotationCurve) + SpeedBoostHits * CurrentSettings.SpeedBoostPerHit)
 						+ Mathf.Max(0, Streak - CurrentSettings.RegenerateStreak) * CurrentSettings.SpeedBoostPerStreak;
 				}
 				else
@@ -738,7 +738,6 @@ namespace Galbetro.Components.Poly
 
 			var sides = 0;
 			var radius = 0f;
-			var polyType = CurrentPolyType;
 			CustomPoly = null;
 
 			Polyhedrons[0].transform.localScale = Vector3.one;
@@ -797,7 +796,7 @@ namespace Galbetro.Components.Poly
 
 			for (var i = 0; i < Polyhedrons.Count; i++)
 			{
-				Polyhedrons[i].BuildPoly(polyType, sides, radius, CustomPoly);
+				Polyhedrons[i].BuildPoly(CurrentPolyType, sides, radius, CustomPoly);
 			}
         }
 
@@ -1380,9 +1379,7 @@ namespace Galbetro.Components.Poly
 			var rotationStart = Quaternion.Euler(-90, 0, 0);
 			var rotationEnd = Quaternion.Euler(-55, 0, 0);
 
-			var polyType = CurrentPolyType;
-
-			if(polyType.PolyType == PolyType.CustomPoly)
+			if(CurrentPolyType.PolyType == PolyType.CustomPoly)
 			{
 				transform.localRotation = Quaternion.Euler(CustomPoly.DestroyRotateOffset + transform.localRotation.eulerAngles);
 				transform.localPosition = CustomPoly.DestroyPositionOffset;
@@ -1743,7 +1740,7 @@ namespace Galbetro.Components.Poly
 
 		protected bool PromptEndless()
 		{
-			if(!PromptOverlay.Instance.IsShowing && LocalDataHelper.GameMode == GameMode.Levels && LocalDataHelper.TopLevel > 10 && LocalDataHelper.TopScore == 0 && LocalDataHelper.NotifyEndless)
+			if(!PromptOverlay.Instance.IsShowing && LocalDataHelper.GameMode == GameMode.Levels && LocalDataHelper.TopLevel > Constants.Polygon.EndlessUnlockLevel && LocalDataHelper.TopScore == 0 && LocalDataHelper.NotifyEndless)
 			{
 				// The flag is cleared and saved before showing, so the prompt appears at most
 				// once.

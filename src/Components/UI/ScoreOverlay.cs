@@ -196,7 +196,7 @@ namespace Galbetro.Components.UI
                     // gives (360 - 100 + 40) / 720 ≈ 0.417.
                     float center = (360f - LayoutUtility.GetPreferredWidth(StreakLabel.transform as RectTransform) / 2f + 40f) / 720f;
 
-                    UIHelper.Anchor(StreakLabel.gameObject, new Vector2(center, 1f), new Vector2(1f, 1f));
+                    UIHelper.Anchor(StreakLabel.gameObject, new Vector2(center, 1f), Constants.Anchor.TopRight);
                     UIHelper.Anchor(StreakText.gameObject, new Vector2(center, 1f), new Vector2(center, 1f));
 
                     // Uses the level saved at defeat, so a language change on the summary screen
